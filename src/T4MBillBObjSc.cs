@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds renderer and transform references, hidden from the Inspector but still serialized.
+/// </summary>
+public class T4MBillBObjSC : MonoBehaviour {
+	[HideInInspector]
+	public Renderer Render;
+	[HideInInspector]
+	public Transform Transf;
+}
