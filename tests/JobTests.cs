@@ -166,6 +166,9 @@ public class JobTests
 		Host host = start();
 		run(host, "click SinglePlayer", "click Select");
 		Assert.Contains("\"Do you want to quit match?\"", host.Run("back"));
+		Assert.Contains("hidden", host.Run("wait 4"));
+		Assert.Contains("shown", run(host, "click No", "wait 3.1"));
+		host.Run("back");
 		string output = run(host, "click Yes", "wait 0.3");
 		Assert.Contains("screen: Main Menu", output);
 		Assert.Empty(host.players());

@@ -13,6 +13,10 @@ namespace UnityEngine
 		/// Unity's default gravity; a project may set its own.
 		/// </summary>
 		public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+		/// <summary>
+		/// Unity's default friction.
+		/// </summary>
+		private const float FRICTION = 0.6f;
 		internal static readonly List<Transform> roots = new List<Transform>();
 		internal static readonly List<GameObject> pendingDestroys = new List<GameObject>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
@@ -188,7 +192,8 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Moves the collider out along the axis of least overlap and takes away its body's velocity
-		/// into the other collider; two moving bodies are only parted, keeping their velocities.
+		/// into the other collider; a body resting on top also loses sideways speed to friction.
+		/// Two moving bodies are only parted, keeping their velocities.
 		/// </summary>
 		private static void pushOut(Collider mover, Collider obstacle, Rigidbody body)
 		{
@@ -208,11 +213,21 @@ namespace UnityEngine
 			float[] shift = new float[3];
 			shift[axis] = sign * overlap[axis];
 			mover.transform.position = mover.transform.position + new Vector3(shift[0], shift[1], shift[2]);
-			if (body != null && velocity[axis] * sign < 0)
+			if (body == null)
+			{
+				return;
+			}
+			if (velocity[axis] * sign < 0)
 			{
 				velocity[axis] = 0;
-				body.velocity = new Vector3(velocity[0], velocity[1], velocity[2]);
 			}
+			if (axis == 1 && sign > 0)
+			{
+				float slowing = FRICTION * -gravity.y * Time.deltaTime;
+				velocity[0] = System.Math.Sign(velocity[0]) * System.Math.Max(0, System.Math.Abs(velocity[0]) - slowing);
+				velocity[2] = System.Math.Sign(velocity[2]) * System.Math.Max(0, System.Math.Abs(velocity[2]) - slowing);
+			}
+			body.velocity = new Vector3(velocity[0], velocity[1], velocity[2]);
 		}
 
 		private static void report(GameObject a, GameObject b, string message)
