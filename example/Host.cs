@@ -285,7 +285,12 @@ public class Host
 		switch (words[0])
 		{
 			case "wait":
-				int frames = (int)System.Math.Round(float.Parse(rest, CultureInfo.InvariantCulture) / FRAME_LENGTH);
+				float[] seconds = numbers(words);
+				if (seconds == null || seconds.Length != 1)
+				{
+					return unreadable(command);
+				}
+				int frames = (int)System.Math.Round(seconds[0] / FRAME_LENGTH);
 				for (int i = 0; i < frames && !Application.quitRequested; i++)
 				{
 					Scene.RunFrame(FRAME_LENGTH);
@@ -315,21 +320,48 @@ public class Host
 				activity.addPeer(rest);
 				break;
 			case "sync":
-				float[] values = new float[words.Length - 2];
-				for (int i = 0; i < values.Length; i++)
+				float[] values = numbers(words);
+				if (values == null || values.Length < 5 || values.Length > 13)
 				{
-					values[i] = float.Parse(words[i + 2], CultureInfo.InvariantCulture);
+					return unreadable(command);
 				}
-				activity.receiveSync(int.Parse(words[1]), values);
+				float[] snapshot = new float[values.Length - 1];
+				System.Array.Copy(values, 1, snapshot, 0, snapshot.Length);
+				activity.receiveSync((int)values[0], snapshot);
 				break;
 			case "java":
+				if (words.Length < 3)
+				{
+					return unreadable(command);
+				}
 				UnityPlayer.UnitySendMessage(words[1], words[2], words.Length > 3 ? rest.Substring(rest.IndexOf(words[2]) + words[2].Length).Trim() : "");
 				break;
 			default:
-				return "unknown command: " + words[0] + "\n" + COMMANDS + "\n";
+				return unreadable(command);
 		}
 		Scene.RunFrame(FRAME_LENGTH);
 		return reply + Describe();
+	}
+
+	private static string unreadable(string command)
+	{
+		return "could not read: " + command + "\n" + COMMANDS + "\n";
+	}
+
+	/// <summary>
+	/// The numbers after the command word, or null when one is not a number.
+	/// </summary>
+	private static float[] numbers(string[] words)
+	{
+		float[] values = new float[words.Length - 1];
+		for (int i = 0; i < values.Length; i++)
+		{
+			if (!float.TryParse(words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out values[i]))
+			{
+				return null;
+			}
+		}
+		return values;
 	}
 
 	/// <summary>

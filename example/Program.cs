@@ -12,14 +12,7 @@ public static class Program
 		string line;
 		while (!Application.quitRequested && (line = System.Console.ReadLine()) != null)
 		{
-			try
-			{
-				System.Console.Write("> " + line + "\n" + host.Run(line));
-			}
-			catch (System.Exception problem) when (problem is System.FormatException || problem is System.IndexOutOfRangeException || problem is System.OverflowException)
-			{
-				System.Console.WriteLine("could not read that command; " + Host.COMMANDS);
-			}
+			System.Console.Write("> " + line + "\n" + host.Run(line));
 		}
 		if (Application.quitRequested)
 		{

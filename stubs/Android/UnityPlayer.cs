@@ -11,7 +11,7 @@ namespace com.unity3d.player
 		/// <summary>
 		/// The running activity; the host sets it to a ChordActivity.
 		/// </summary>
-		public static object currentActivity;
+		public static ChordActivity currentActivity;
 
 		/// <summary>
 		/// Finds the object by name and sends it the message, as the Java side does to reach Main and Ball.
