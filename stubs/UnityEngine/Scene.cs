@@ -13,10 +13,12 @@ namespace UnityEngine
 		/// Unity's default gravity; a project may set its own.
 		/// </summary>
 		public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+
 		/// <summary>
 		/// Unity's default friction.
 		/// </summary>
 		private const float FRICTION = 0.6f;
+
 		internal static readonly List<Transform> roots = new List<Transform>();
 		internal static readonly List<GameObject> pendingDestroys = new List<GameObject>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
