@@ -447,7 +447,8 @@ public class Host
 				text.AppendLine(format("player {0} ({1}): position {2}, velocity {3}, animation {4}", i + 1, player.gameObject.name, player.transform.position, player.rigidbody.velocity, player.transform.GetChild(0).gameObject.animation.currentClip));
 			}
 			text.AppendLine(format("ball: position {0}, {1}, {2}", ball.transform.position, ball.renderer.enabled ? "shown" : "hidden", ball.rigidbody.isKinematic ? "kinematic" : "moving"));
-			text.AppendLine("arrows: " + main.leftOrRightButton.GetComponentsInChildren<UISprite>(true)[0].spriteName + " " + main.leftOrRightButton.GetComponentsInChildren<UISprite>(true)[1].spriteName + " " + main.jumpButton.GetComponentsInChildren<UISprite>(true)[0].spriteName);
+			LeftOrRightEventTrigger leftOrRight = main.leftOrRightButton.GetComponent<LeftOrRightEventTrigger>();
+			text.AppendLine("arrows: " + leftOrRight.leftArrow.GetComponent<UISprite>().spriteName + " " + leftOrRight.rightArrow.GetComponent<UISprite>().spriteName + " " + main.jumpButton.GetComponent<JumpEventTrigger>().upArrow.GetComponent<UISprite>().spriteName);
 		}
 		text.AppendLine(format("ads: {0}, banner {1}, interstitial {2}, {3} shown", AdView.initialized ? "initialised" : "not initialised", AdView.bannerShown ? "shown" : "hidden", AdView.interstitialLoaded ? "loaded" : "not loaded", AdView.interstitialsShown));
 		text.Append(calls());

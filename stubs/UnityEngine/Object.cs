@@ -51,12 +51,8 @@ namespace UnityEngine
 		/// <summary>
 		/// Creates an object at the root of the scene.
 		/// </summary>
-		public GameObject(string name)
+		public GameObject(string name) : this(name, true)
 		{
-			this.name = name;
-			transform = new Transform();
-			transform.gameObject = this;
-			components.Add(transform);
 			Scene.roots.Add(transform);
 		}
 
@@ -119,16 +115,19 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>(bool includeInactive) where T : class
 		{
 			List<T> found = new List<T>();
-			collect(found, includeInactive);
+			if (includeInactive || activeInHierarchy)
+			{
+				collect(found, includeInactive);
+			}
 			return found.ToArray();
 		}
 
+		/// <summary>
+		/// Adds the components of this object, then of its children; below an active object only
+		/// the children's own flags decide.
+		/// </summary>
 		private void collect<T>(List<T> found, bool includeInactive) where T : class
 		{
-			if (!includeInactive && !activeInHierarchy)
-			{
-				return;
-			}
 			foreach (Component component in components)
 			{
 				if (component is T match)
@@ -138,7 +137,10 @@ namespace UnityEngine
 			}
 			foreach (Transform child in transform.children)
 			{
-				child.gameObject.collect(found, includeInactive);
+				if (includeInactive || child.gameObject.active)
+				{
+					child.gameObject.collect(found, includeInactive);
+				}
 			}
 		}
 
@@ -153,10 +155,21 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Calls every method of that name on the object's behaviours; a method that returns
-		/// IEnumerator is started as a coroutine. A message with no receiver is logged.
+		/// A message with no receiver is logged, as Unity logs it.
 		/// </summary>
 		private void deliver(string methodName, bool hasValue, object value)
+		{
+			if (!Broadcast(methodName, hasValue, value))
+			{
+				System.Console.Error.WriteLine("SendMessage " + methodName + " has no receiver! (" + name + ")");
+			}
+		}
+
+		/// <summary>
+		/// Calls every method of that name on the object's behaviours; a method that returns
+		/// IEnumerator is started as a coroutine. True when one of them had the method.
+		/// </summary>
+		internal bool Broadcast(string methodName, bool hasValue, object value)
 		{
 			bool received = false;
 			foreach (Component component in components.ToArray())
@@ -167,10 +180,7 @@ namespace UnityEngine
 					received = true;
 				}
 			}
-			if (!received)
-			{
-				System.Console.Error.WriteLine("SendMessage " + methodName + " has no receiver! (" + name + ")");
-			}
+			return received;
 		}
 
 		/// <summary>

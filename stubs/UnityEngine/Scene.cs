@@ -142,6 +142,7 @@ namespace UnityEngine
 				}
 			}
 			List<Collider> colliders = live<Collider>();
+			Rigidbody[] bodies = colliders.ConvertAll(collider => collider.gameObject.GetComponent<Rigidbody>()).ToArray();
 			HashSet<(Collider, Collider)> current = new HashSet<(Collider, Collider)>();
 			for (int i = 0; i < colliders.Count; i++)
 			{
@@ -149,8 +150,8 @@ namespace UnityEngine
 				{
 					Collider a = colliders[i];
 					Collider b = colliders[j];
-					Rigidbody bodyA = a.gameObject.GetComponent<Rigidbody>();
-					Rigidbody bodyB = b.gameObject.GetComponent<Rigidbody>();
+					Rigidbody bodyA = bodies[i];
+					Rigidbody bodyB = bodies[j];
 					bool movingA = bodyA != null && !bodyA.isKinematic;
 					bool movingB = bodyB != null && !bodyB.isKinematic;
 					if (a.gameObject == b.gameObject || !(movingA || movingB) || !touch(a.bounds, b.bounds))
@@ -232,25 +233,18 @@ namespace UnityEngine
 			body.velocity = new Vector3(velocity[0], velocity[1], velocity[2]);
 		}
 
+		/// <summary>
+		/// Tells both objects, those not destroyed, of the contact.
+		/// </summary>
 		private static void report(GameObject a, GameObject b, string message)
 		{
-			deliver(a, b, message);
-			deliver(b, a, message);
-		}
-
-		private static void deliver(GameObject target, GameObject other, string message)
-		{
-			if (target.destroyed)
+			if (!a.destroyed)
 			{
-				return;
+				a.Broadcast(message, true, new Collision(b));
 			}
-			foreach (Component component in target.components.ToArray())
+			if (!b.destroyed)
 			{
-				MonoBehaviour behaviour = component as MonoBehaviour;
-				if (behaviour != null)
-				{
-					behaviour.Receive(message, true, new Collision(other));
-				}
+				b.Broadcast(message, true, new Collision(a));
 			}
 		}
 
@@ -267,14 +261,7 @@ namespace UnityEngine
 				}
 				foreach (GameObject part in gameObject.Hierarchy())
 				{
-					foreach (Component component in part.components.ToArray())
-					{
-						MonoBehaviour behaviour = component as MonoBehaviour;
-						if (behaviour != null)
-						{
-							behaviour.Receive("OnDestroy", false, null);
-						}
-					}
+					part.Broadcast("OnDestroy", false, null);
 					part.destroyed = true;
 				}
 				gameObject.transform.setParentRaw(null);
