@@ -19,7 +19,7 @@ public class Host
 	/// </summary>
 	public static readonly Vector3 GRAVITY = new Vector3(0, -24.0f, 0);
 
-	public static readonly string COMMANDS = "commands: wait S | click NAME | type TEXT | press|release|drag left|right|jump | back | pause | peer NAME | sync T v0 .. v3 [v4 .. v11] | java OBJECT METHOD [ARG]";
+	public static readonly string COMMANDS = "commands: wait S | click NAME | type TEXT | press|release|drag left|right|jump | back | pause | peer NAME | device chord|wifi on|off | sync T v0 .. v3 [v4 .. v11] | java OBJECT METHOD [ARG]";
 
 	public readonly ChordActivity activity = new ChordActivity();
 	public readonly Main main;
@@ -57,7 +57,9 @@ public class Host
 	{
 		BoxCollider ground = create("Ground", null, 0, 0).AddComponent<BoxCollider>();
 		ground.center = new Vector3(0, -0.5f, 0);
-		ground.size = new Vector3(-2 * Main.LEFT_WALL, 1, 10);
+		// The beach reaches well beyond the walls, so a ball carried past a wall within one physics
+		// step, before Ball clamps it back, still lands on it.
+		ground.size = new Vector3(-8 * Main.LEFT_WALL, 1, 10);
 		BoxCollider net = create("Net", null, 0, 0).AddComponent<BoxCollider>();
 		net.center = new Vector3(0, 1.5f, 0);
 		net.size = new Vector3(0.2f, 3, 10);
@@ -318,6 +320,20 @@ public class Host
 				break;
 			case "peer":
 				activity.addPeer(rest);
+				break;
+			case "device":
+				if (words.Length != 3 || (words[1] != "chord" && words[1] != "wifi") || (words[2] != "on" && words[2] != "off"))
+				{
+					return unreadable(command);
+				}
+				if (words[1] == "chord")
+				{
+					activity.chordCompatible = words[2] == "on";
+				}
+				else
+				{
+					activity.wifiEnabled = words[2] == "on";
+				}
 				break;
 			case "sync":
 				float[] values = numbers(words);

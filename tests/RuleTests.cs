@@ -30,6 +30,10 @@ public class RuleTests
 		Assert.Contains("Player1 Score \"0\", Player2 Score \"1\"", output);
 		JobTests.run(host, "java Ball OnGameSetOverSync 1", "wait 1");
 		Assert.Contains("Player1 Score \"0\", Player2 Score \"1\"", host.Describe());
+		host.Run("wait 3.2");
+		JobTests.drop(host, -11.4f);
+		host.ball.rigidbody.velocity = new Vector3(-150, 0, 0);
+		Assert.Contains("Player1 Score \"0\", Player2 Score \"2\"", host.Run("wait 2"));
 	}
 
 	[Fact]
