@@ -228,6 +228,8 @@ public class Main : MonoBehaviour
 	
 	private int playingId;
 	
+	private int refreshPlayerListId;
+	
 	IEnumerator Start()
 	{
 		Application.targetFrameRate = 60;
@@ -663,12 +665,13 @@ public class Main : MonoBehaviour
 	
 	/// <summary>
 	/// The first refresh comes 10 s after the panel opens. The loop ends once the player leaves
-	/// panel 3 or a match starts.
+	/// panel 3, a match starts or the panel is opened again, which starts a new loop.
 	/// </summary>
 	IEnumerator RefreshPlayerList()
 	{
+		int currentRefreshPlayerListId = ++refreshPlayerListId;
 		yield return new WaitForSeconds(10.0f);
-		while (menuPanelIndex == 3 && playingId == 0)
+		while (menuPanelIndex == 3 && playingId == 0 && currentRefreshPlayerListId == refreshPlayerListId)
 		{
 			ClearPlayerList();
 			activity.Call<bool>("refreshPlayerList");
@@ -896,12 +899,21 @@ public class Main : MonoBehaviour
 		}
 		ball.SendMessage("PrepareGameSet");
 		yield return new WaitForSeconds(1.0f);
+		if (currentPlayingId != playingId)
+		{
+			yield break;
+		}
 		player1.SendMessage("enableAIMoving", true);
 		player2.SendMessage("enableAIMoving", true);
 	}
 	
 	IEnumerator GameSetOver(int number)
 	{
+		// The ball reports a set 0.5 s after it lands, so the match may have stopped meanwhile.
+		if (playingId == 0)
+		{
+			yield break;
+		}
 		if (number == 1)
 		{
 			score1++;

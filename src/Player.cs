@@ -300,7 +300,7 @@ public class Player : MonoBehaviour
 				tempPosOrVel = transform.position;
 				tempPosOrVel.x = leftRange;
 				transform.position = tempPosOrVel;
-				if (xInput == -1.0f)
+				if (xInput < 0.0f)
 				{
 					tempPosOrVel.x = 0.0f;
 					tempPosOrVel.y = rigidbody.velocity.y;
@@ -312,7 +312,7 @@ public class Player : MonoBehaviour
 				tempPosOrVel = transform.position;
 				tempPosOrVel.x = rightRange;
 				transform.position = tempPosOrVel;
-				if (xInput == 1.0f)
+				if (xInput > 0.0f)
 				{
 					tempPosOrVel.x = 0.0f;
 					tempPosOrVel.y = rigidbody.velocity.y;

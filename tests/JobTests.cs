@@ -169,7 +169,8 @@ public class JobTests
 		Assert.Contains("hidden", host.Run("wait 4"));
 		Assert.Contains("shown", run(host, "click No", "wait 3.1"));
 		host.Run("back");
-		string output = run(host, "click Yes", "wait 0.3");
+		// The serve's one-second wait runs out after the match has stopped.
+		string output = run(host, "click Yes", "wait 1");
 		Assert.Contains("screen: Main Menu", output);
 		Assert.Empty(host.players());
 		Assert.False(Application.quitRequested);
@@ -266,10 +267,12 @@ public class JobTests
 	{
 		Host host = start();
 		multiplayerMatch(host);
-		string output = run(host, "java Main OnOpponentLeft");
+		// The opponent leaves while the set it reported is still shrinking the ball.
+		string output = run(host, "wait 3.2", "java Ball OnGameSetOverSync 2", "java Main OnOpponentLeft");
 		Assert.Contains("\"Opponent player has left the game.\"", output);
 		Assert.Contains("screen: Opponent List", output);
 		Assert.Empty(host.players());
+		Assert.Contains("screen: Opponent List", run(host, "click OK", "wait 1"));
 		host = start();
 		multiplayerMatch(host);
 		output = run(host, "java Main OnNetworkError");
