@@ -44,7 +44,7 @@ public class Main : MonoBehaviour
 	
 	private static readonly Quaternion camLocalQuat2 = new Quaternion(-0.01467179f, -0.9951019f, 0.09773634f, 0.002163428f);
 	
-	private static readonly string[] characterNameList = new string[4] { "Fast Boy", "Big Guy", "Air Monkey", "Power Turtle" };
+	private static readonly string[] characterNameList = new string[] { "Fast Boy", "Big Guy", "Air Monkey", "Power Turtle" };
 	
 	private static readonly int MAX_PLAYER_NAME_LENGTH = 7;
 	
@@ -202,11 +202,11 @@ public class Main : MonoBehaviour
 	
 	private int score2 = 0;
 	
-	private Quaternion goalCamRigLocalQuat = Main.camRigLocalQuat1;
+	private Quaternion goalCamRigLocalQuat = camRigLocalQuat1;
 
-	private Vector3 goalCamLocalPos = Main.camLocalPos1;
+	private Vector3 goalCamLocalPos = camLocalPos1;
 
-	private Quaternion goalCamLocalQuat = Main.camLocalQuat1;
+	private Quaternion goalCamLocalQuat = camLocalQuat1;
 
 	private int menuPanelIndex;
 	
@@ -235,7 +235,7 @@ public class Main : MonoBehaviour
 		Application.targetFrameRate = 60;
 		AndroidJavaClass javaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		// The activity must be fetched before any panel switch, since panel handlers call into it.
-		Main.activity = javaClass.GetStatic<AndroidJavaObject>("currentActivity");
+		activity = javaClass.GetStatic<AndroidJavaObject>("currentActivity");
 		SetDouble(housePrefab, backgroundHouse);
 		StartCoroutine(StartBoyGuyAnimation());
 		camRig.transform.localRotation = camRigLocalQuat2;
@@ -264,7 +264,7 @@ public class Main : MonoBehaviour
 			// position given here is used. At 16:9 (about 1.778) t is 1 and the old camLocalPos2
 			// is kept. Vector3.Lerp clamps t, so narrower or wider screens stop at these ends.
 			// This is why camLocalPos2 is not readonly.
-			camLocalPos2 = Vector3.Lerp(new Vector3(-0.03753004f, 0.008733472f, 0.7684734f), camLocalPos2, ((float)Screen.width / (float)Screen.height - 1.6f) / (0.177777779f));
+			camLocalPos2 = Vector3.Lerp(new Vector3(-0.03753004f, 0.008733472f, 0.7684734f), camLocalPos2, ((float)Screen.width / Screen.height - 1.6f) / 0.177777779f);
 		}
 		boySpine.transform.localRotation = Quaternion.Slerp(boySpine.transform.localRotation, (boyAndGuyAnimFlip ? AnimSpineLocalQuat1 : AnimSpineLocalQuat2), BOY_AND_GUY_ANIM_SPEED * Time.deltaTime);
 		guySpine.transform.localRotation = Quaternion.Slerp(guySpine.transform.localRotation, (boyAndGuyAnimFlip ? AnimSpineLocalQuat2 : AnimSpineLocalQuat1), BOY_AND_GUY_ANIM_SPEED * Time.deltaTime);
@@ -363,7 +363,7 @@ public class Main : MonoBehaviour
 				}
 				if (!singlePlayerMode)
 				{
-					opponentPlayerInfoName.GetComponent<UILabel>().text = this.opponentPlayerName;
+					opponentPlayerInfoName.GetComponent<UILabel>().text = opponentPlayerName;
 					StartCoroutine(fadeInOutMessageBox(opponentPlayerInfoPanel, true));
 				}
 				break;
@@ -803,7 +803,7 @@ public class Main : MonoBehaviour
 		player2 = (GameObject)Instantiate(playerPrefabList[(int)characterType2], new Vector3(-LEFT_PLAYER_START_POS, 0.94f, 0.0f), FACING_LEFT_QUATERNION);
 		// Each chosen character's background figure is hidden while the match is on screen, and
 		// the background turtle is always hidden. StopPlay shows them all again.
-		backgroundPlayerList[3].SetActive(false); //the background turtle
+		backgroundPlayerList[(int)CharacterType.Turtle].SetActive(false);
 		backgroundPlayerList[(int)characterType1].SetActive(false);
 		backgroundPlayerList[(int)characterType2].SetActive(false);
 		backgroundBall.SetActive(false);
@@ -888,8 +888,8 @@ public class Main : MonoBehaviour
 		}
 		// The serve lands in the middle half of one court. Margin = (-0.1 - -12.14) * 0.25 = 3.01,
 		// so x is in [-9.13, -3.11], mirrored to [3.11, 9.13] for player 2's side.
-		float facingMargin = (Main.LEFT_NET - Main.LEFT_WALL) * 0.25f;
-		float xPos = Random.Range(Main.LEFT_WALL + facingMargin, Main.LEFT_NET - facingMargin);
+		float serveMargin = (LEFT_NET - LEFT_WALL) * 0.25f;
+		float xPos = Random.Range(LEFT_WALL + serveMargin, LEFT_NET - serveMargin);
 		// In a network match only the serving side places the ball, which keeps the random spin
 		// and position from being set on both devices.
 		if (singlePlayerMode || playerNum == turnNumber)
