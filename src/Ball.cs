@@ -1,5 +1,5 @@
 using UnityEngine;
-using System.Collections.Generic;
+using System.Collections;
 
 /// <summary>
 /// 비치발리볼 볼이 따르는 물리 법칙 등을 규정하는 클래스
@@ -161,7 +161,7 @@ public class Ball : MonoBehaviour {
 		StartCoroutine(GameSetOver(winnerInt));
 	}
 
-	private System.Collections.IEnumerator GameSetOver(int winner=0) {
+	private IEnumerator GameSetOver(int winner=0) {
 		//set over가 두번 실행되지 않도록 하는 guard
 		if (!defaultScale) {
 			yield break;
